@@ -1,3 +1,4 @@
+using IdentityModel.Client;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System;

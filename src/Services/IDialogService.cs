@@ -1,0 +1,7 @@
+namespace TelroVo.OneClick.Connector.Services
+{
+    public interface IDialogService
+    {
+        ILoginView CreateLoginView();
+    }
+}
