@@ -13,6 +13,9 @@ namespace TelroVo.OneClick.Connector
         public static string UserInfoEndpoint(this Configuration configuration) =>
             $"{configuration.ServiceUrl()}/connect/userinfo";
 
+        public static string RevocationEndpoint(this Configuration configuration) =>
+            $"{configuration.ServiceUrl()}/connect/revocation";
+
         /// <summary>
         /// The trailing slash is required so relative request paths are appended rather than
         /// replacing the last segment.

@@ -160,7 +160,7 @@ namespace TelroVo.OneClick.Connector.Services.Default
             {
                 TokenTypeHint = "RefreshToken"
             };
-            request.Address = $"{configuration.TokenEndpoint()}";
+            request.Address = $"{configuration.RevocationEndpoint()}";
             request.ClientId = configuration.ClientId;
             request.ClientSecret = configuration.ClientSecret;
             request.Token = refreshToken;
