@@ -1,7 +1,10 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text;
 using System.Threading.Tasks;
+using System.Web;
 using TelroVo.OneClick.Connector.Exceptions;
 using TelroVo.OneClick.Connector.Model;
 using TelroVo.OneClick.Connector.Services;
@@ -110,6 +113,28 @@ namespace TelroVo.OneClick.Connector.Tests
             var other = new PortalTests();
             await other.SignedInAda();
             Assert.Equal(secret, (await other._store.ReadAsync(Ada)).ClientSecret.Value);
+        }
+
+        [Fact]
+        public async Task OpenPortalHandsTheBrowserOneSignedInUrl()
+        {
+            var client = await SignedInAda();
+            var log = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("XDG_OPEN_LOG", log);
+
+            await client.OpenPortalAsync("some/path");
+
+            for (int i = 0; i < 50 && new FileInfo(log).Length == 0; i++)
+                await Task.Delay(100);
+            var url = new Uri(Assert.Single(File.ReadAllLines(log)));
+            var query = HttpUtility.ParseQueryString(url.Query);
+            var hint = JsonConvert.DeserializeObject<Dictionary<string, string>>(query["login_hint"]);
+            Assert.Equal("https://services.local.example/servicehosts/authority/connect/authorize", url.GetLeftPart(UriPartial.Path));
+            Assert.Equal("https://dorrinex.local.example/html/", query["redirect_uri"]);
+            Assert.Equal(Convert.ToBase64String(Encoding.ASCII.GetBytes("some/path")), query["state"]);
+            Assert.Matches("^[0-9A-F]{32}$", query["nonce"]);
+            Assert.Equal($"Secret:{(await _store.ReadAsync(Ada)).ClientSecret.Value}", hint["un"]);
+            Assert.Equal("OnPremise", hint["pw"]);
         }
     }
 
