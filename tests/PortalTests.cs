@@ -93,8 +93,9 @@ namespace TelroVo.OneClick.Connector.Tests
 
             token.ExpiresOn = DateTime.UtcNow.AddMinutes(-1);
             Assert.True(await client.SignInAsync());
-            Assert.NotEqual(firstAccessToken, (await _store.ReadAsync(Ada)).AccessToken);
-            Assert.True((await _store.ReadAsync(Ada)).IsValid());
+            var refreshed = await _store.ReadAsync(Ada);
+            Assert.NotEqual(firstAccessToken, refreshed.AccessToken);
+            Assert.True(refreshed.IsValid());
 
             Assert.True(await client.SignOutAsync());
             token.ExpiresOn = DateTime.UtcNow.AddMinutes(-1);
