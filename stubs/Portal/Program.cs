@@ -95,6 +95,8 @@ app.MapPost("/servicehosts/authority/connect/revocation", async (HttpRequest req
     var form = await ClientForm(request);
     if (form == null)
         return Error("invalid_client");
+    if (!new[] { "", "access_token", "refresh_token" }.Contains(form["token_type_hint"].ToString()))
+        return Error("unsupported_token_type");
 
     refreshTokens.TryRemove(form["token"].ToString(), out _);
     accessTokens.TryRemove(form["token"].ToString(), out _);

@@ -158,7 +158,7 @@ namespace TelroVo.OneClick.Connector.Services.Default
         {
             var request = new TokenRevocationRequest()
             {
-                TokenTypeHint = "RefreshToken"
+                TokenTypeHint = "refresh_token"
             };
             request.Address = $"{configuration.RevocationEndpoint()}";
             request.ClientId = configuration.ClientId;
