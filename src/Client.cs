@@ -105,9 +105,9 @@ namespace TelroVo.OneClick.Connector
                 random.GetBytes(nonceBytes);
             }
             var url = _configuration.SsoUrl();
-            // The path goes through the state parameter as Base64 of its ASCII bytes; an empty
-            // path gives an empty state.
-            var state = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes(path));
+            // The path goes through the state parameter as URL-encoded Base64 of its UTF-8 bytes; an
+            // empty path gives an empty state.
+            var state = WebUtility.UrlEncode(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(path)));
             // The 16 random bytes become 32 hex characters once the dashes are removed.
             var nonce = BitConverter.ToString(nonceBytes).Replace("-", string.Empty);
             var loginHint = WebUtility.UrlEncode(
@@ -185,11 +185,10 @@ namespace TelroVo.OneClick.Connector
                     var data = new Secret() { Value = generatedSecret, ExpiresOn = DateTime.MaxValue };
                     string serializedObject = JsonConvert.SerializeObject(data);
 
-                    // The POST result is not checked, so the generated secret is returned even if
-                    // the server rejected it.
-                    await client.PostAsync(
+                    // A rejected POST throws, so only a secret the server holds is returned.
+                    (await client.PostAsync(
                         $"oneclick/api/network/members/{memberToken.Id}/alternatecredentials/{configuration.ClientName}",
-                        new StringContent(serializedObject, System.Text.Encoding.ASCII, "application/json"));
+                        new StringContent(serializedObject, System.Text.Encoding.ASCII, "application/json"))).EnsureSuccessStatusCode();
 
                     return data;
                 }

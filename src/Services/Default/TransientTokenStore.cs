@@ -21,7 +21,7 @@ namespace TelroVo.OneClick.Connector.Services.Default
 
         public Task<IEnumerable<PortalMemberToken>> AllAsync()
         {
-            return Task.FromResult((IEnumerable<PortalMemberToken>) _tokenStorage.Select(x => x.Value));
+            return Task.FromResult((IEnumerable<PortalMemberToken>) _tokenStorage.Select(x => x.Value).ToList());
         }
 
         /// <summary>
