@@ -54,30 +54,34 @@ namespace TelroVo.OneClick.Connector.Services.Default
 
         public async Task RefreshTokenAsync(PortalMemberToken memberToken)
         {
-            var client = new HttpClient();
-            var request = BuildRefreshTokenRequest(_configuration, memberToken.RefreshToken);
-            var response = await client.RequestRefreshTokenAsync(request);
-            if (response.IsError)
+            using (var client = new HttpClient())
             {
-                throw new PortalException(response.Error);
-            }
+                var request = BuildRefreshTokenRequest(_configuration, memberToken.RefreshToken);
+                var response = await client.RequestRefreshTokenAsync(request);
+                if (response.IsError)
+                {
+                    throw new PortalException(response.Error);
+                }
 
-            // The expiry is computed from the current time plus expires_in, so for 3600 seconds
-            // the token stays valid for one hour from now.
-            memberToken.CreatedOn = DateTime.UtcNow;
-            memberToken.RefreshToken = response.RefreshToken;
-            memberToken.AccessToken = response.AccessToken;
-            memberToken.ExpiresOn = DateTime.UtcNow.AddSeconds(response.ExpiresIn);
+                // The expiry is computed from the current time plus expires_in, so for 3600 seconds
+                // the token stays valid for one hour from now.
+                memberToken.CreatedOn = DateTime.UtcNow;
+                memberToken.RefreshToken = response.RefreshToken;
+                memberToken.AccessToken = response.AccessToken;
+                memberToken.ExpiresOn = DateTime.UtcNow.AddSeconds(response.ExpiresIn);
+            }
         }
 
         public async Task SignOutAsync(PortalMemberToken memberToken)
         {
-            var client = new HttpClient();
-            var request = BuildTokenRevocationRequest(_configuration, memberToken.RefreshToken);
-            var response = await client.RevokeTokenAsync(request);
-            if (response.IsError)
+            using (var client = new HttpClient())
             {
-                throw new PortalException(response.Error);
+                var request = BuildTokenRevocationRequest(_configuration, memberToken.RefreshToken);
+                var response = await client.RevokeTokenAsync(request);
+                if (response.IsError)
+                {
+                    throw new PortalException(response.Error);
+                }
             }
         }
 
@@ -94,30 +98,32 @@ namespace TelroVo.OneClick.Connector.Services.Default
                     $"{loginData.Url}\\{loginData.ClientNumber}\\{loginData.UserName}".Replace("\\\\", "\\");
                 var password = loginData.Password;
 
-                HttpClient client = new HttpClient();
-                PasswordTokenRequest request = BuildPasswordTokenRequest(_configuration, userName, password);
-
-                _logger.LogInformation($"Request starting for {request.UserName}.");
-
-                TokenResponse response = await client.RequestPasswordTokenAsync(request);
-                if (response.IsError)
+                using (HttpClient client = new HttpClient())
                 {
-                    throw new PortalException($"Request error for {request.UserName} with info: {response.Error}:{response.ErrorDescription}.");
+                    PasswordTokenRequest request = BuildPasswordTokenRequest(_configuration, userName, password);
+
+                    _logger.LogInformation($"Request starting for {request.UserName}.");
+
+                    TokenResponse response = await client.RequestPasswordTokenAsync(request);
+                    if (response.IsError)
+                    {
+                        throw new PortalException($"Request error for {request.UserName} with info: {response.Error}:{response.ErrorDescription}.");
+                    }
+
+                    _logger.LogInformation($"Request starting UserInfo from Server for {request.UserName}.");
+
+                    UserInfoResponse userInfo =
+                        await client.GetUserInfoAsync(BuildUserInfoRequest(_configuration, response));
+                    PortalMemberToken memberToken = response.ToPortalMemberToken(userInfo, credentials.MemberId);
+
+                    // The signed-in account must be the member the client was created for.
+                    if (memberToken.Id != credentials.MemberId)
+                    {
+                        throw new PortalException("UserId is not matching credentials id.");
+                    }
+
+                    return new Tuple<AuthorizationResponse, PortalMemberToken>(new AuthorizationResponse(), memberToken);
                 }
-
-                _logger.LogInformation($"Request starting UserInfo from Server for {request.UserName}.");
-
-                UserInfoResponse userInfo =
-                    await client.GetUserInfoAsync(BuildUserInfoRequest(_configuration, response));
-                PortalMemberToken memberToken = response.ToPortalMemberToken(userInfo, credentials.MemberId);
-
-                // The signed-in account must be the member the client was created for.
-                if (memberToken.Id != credentials.MemberId)
-                {
-                    throw new PortalException("UserId is not matching credentials id.");
-                }
-
-                return new Tuple<AuthorizationResponse, PortalMemberToken>(new AuthorizationResponse(), memberToken);
             }
             catch (Exception ex)
             {
