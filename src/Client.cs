@@ -118,7 +118,7 @@ namespace TelroVo.OneClick.Connector
                 }));
 
             ProcessHelper.OpenBrowser(
-                $"{url}?client_id=<portal-client-id>&redirect_uri={$"https://{_credentials.Url}.{_configuration.Domain}/html/"}&response_type=id_token%20token&scope=openid%20oneclick&state={state}&nonce={nonce}&login_hint={loginHint}");
+                $"{url}?client_id=<portal-client-id>&redirect_uri=https://{_credentials.Url}.{_configuration.Domain}/html/&response_type=id_token%20token&scope=openid%20oneclick&state={state}&nonce={nonce}&login_hint={loginHint}");
         }
 
         /// <summary>
@@ -208,7 +208,7 @@ namespace TelroVo.OneClick.Connector
         {
             var httpClient = new HttpClient
             {
-                BaseAddress = new Uri($"{configuration.BaseUrl()}")
+                BaseAddress = new Uri(configuration.BaseUrl())
             };
 
             httpClient.DefaultRequestHeaders.Accept.Clear();

@@ -41,7 +41,7 @@ namespace TelroVo.OneClick.Connector
         /// </summary>
         IClientFactoryBuilder IClientFactoryBuilder.Set(Action<IServiceCollection> services)
         {
-            services((IServiceCollection)_serviceCollection);
+            services(_serviceCollection);
 
             return this;
         }

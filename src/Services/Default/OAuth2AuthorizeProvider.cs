@@ -136,7 +136,7 @@ namespace TelroVo.OneClick.Connector.Services.Default
             string password)
         {
             var request = new PasswordTokenRequest();
-            request.Address = $"{configuration.TokenEndpoint()}";
+            request.Address = configuration.TokenEndpoint();
             request.GrantType = "password";
             request.Scope = string.Join(" ", configuration.Scopes);
             request.ClientId = configuration.ClientId;
@@ -150,7 +150,7 @@ namespace TelroVo.OneClick.Connector.Services.Default
         private RefreshTokenRequest BuildRefreshTokenRequest(Configuration configuration, string refreshToken)
         {
             var request = new RefreshTokenRequest();
-            request.Address = $"{configuration.TokenEndpoint()}";
+            request.Address = configuration.TokenEndpoint();
             request.GrantType = "password";
             request.Scope = string.Join(" ", configuration.Scopes);
             request.ClientId = configuration.ClientId;
@@ -166,7 +166,7 @@ namespace TelroVo.OneClick.Connector.Services.Default
             {
                 TokenTypeHint = "refresh_token"
             };
-            request.Address = $"{configuration.RevocationEndpoint()}";
+            request.Address = configuration.RevocationEndpoint();
             request.ClientId = configuration.ClientId;
             request.ClientSecret = configuration.ClientSecret;
             request.Token = refreshToken;
@@ -177,7 +177,7 @@ namespace TelroVo.OneClick.Connector.Services.Default
         private UserInfoRequest BuildUserInfoRequest(Configuration configuration, TokenResponse tokenResponse) =>
             new UserInfoRequest
             {
-                Address = $"{configuration.UserInfoEndpoint()}",
+                Address = configuration.UserInfoEndpoint(),
                 Token = tokenResponse.AccessToken
             };
     }
