@@ -32,7 +32,7 @@ namespace TelroVo.OneClick.Connector.Services.Default
             if (_tokenStorage.ContainsKey(memberId))
                 _tokenStorage.Remove(memberId);
 
-            return Task.FromResult(1);
+            return Task.CompletedTask;
         }
 
         public Task<PortalMemberToken> ReadAsync(Guid memberId)
@@ -52,7 +52,7 @@ namespace TelroVo.OneClick.Connector.Services.Default
         {
             _tokenStorage[memberId] = token;
 
-            return Task.FromResult(0);
+            return Task.CompletedTask;
         }
     }
 }
